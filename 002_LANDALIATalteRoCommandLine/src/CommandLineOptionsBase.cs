@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 namespace LANDALIA.TalteRo.CommandLine
 {
@@ -228,14 +229,14 @@ namespace LANDALIA.TalteRo.CommandLine
                     // separator; the rest comes back through remainingArguments and is printed on
                     // indented continuation lines.
                     helpText = helpText.SplitAtLength( Math.Min( helpText.Length, Console.WindowWidth - ( maxHelpTagLength + 5 ) ),
-                        ref remainingArguments );
+                        out remainingArguments );
                     Console.WriteLine( helpText );
 
                     while (!string.IsNullOrEmpty( remainingArguments ))
                     {
                         helpText = remainingArguments.SplitAtLength( Math.Min( remainingArguments.Length,
                             Console.WindowWidth - ( maxHelpTagLength + 5 ) ),
-                            ref remainingArguments );
+                            out remainingArguments );
                         console.Write( new string( ' ', maxHelpTagLength ) + " :: ", ConsoleColor.Green );
                         console.WriteLine( helpText );
                     }

@@ -3,8 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.Generic;
 using LANDALIA.TalteRo.Tune.ModelWriters;
-using LANDALIA.TalteRo.Tune.Resources;
-using LANDALIA.TalteRo.Tune.Antlr;
 
 namespace LANDALIA.TalteRo.Tune
 {
