@@ -141,6 +141,7 @@ namespace LANDALIA.TalteRo.Tune
                     foreach( Contract child in pair.Value )
                     {
                         Program.Console.WriteError("    Child Contract: " + child.Name);
+                        Contracts.Remove(child.Name);
                     }
                 }
             }
