@@ -344,8 +344,10 @@ namespace LANDALIA.TalteRo.Tune
                     var newMessageSequence = new MessageSequence(seq.Sequence, newState);
                     newState.MessageSequences.Add(newMessageSequence);
                 }
-                newState.ProcessMessageSequences();
             }
+            // Processed once every state is copied, so a sequence may lead to any inherited state;
+            // sequences already processed are skipped.
+            childContract.ProcessMessageSequences();
 
             IEnumerable <State> crossedStates = from s in childContract.States.Values
                                          where s.Overrides
