@@ -183,7 +183,7 @@ namespace LANDALIA.TalteRo.Tune
                                 },
                             new ProcessStartInfo()
                                 {
-                                    FileName = @"{1}\{0}.tune.exe".ApplyFormat(Name, Program.OutputLocation),
+                                    FileName = Path.Combine(Program.OutputLocation.FullName, Name + ".tune.exe"),
                                     Arguments = ""
                                 }
                         };
@@ -194,21 +194,21 @@ namespace LANDALIA.TalteRo.Tune
                             new ProcessStartInfo()
                                 {
                                     FileName = "java", 
-                                    Arguments = @"wsat -a -o {1}\{0}.wsat.pml -FSA {0}.spec".ApplyFormat(Name, Program.ProcessingResultLocaiton)
+                                    Arguments = @"wsat -a -o {1} -FSA {0}.spec".ApplyFormat(Name, Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.pml"))
                                 },
                             new ProcessStartInfo()
                                 {
                                     FileName = "spin",
-                                    Arguments = "-a {1}\\{0}.wsat.pml".ApplyFormat(Name, Program.ProcessingResultLocaiton)
+                                    Arguments = "-a {0}".ApplyFormat(Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.pml"))
                                 }       ,
                             new ProcessStartInfo()
                                 {
                                     FileName = "cl",
-                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{1}\{0}.wsat.exe pan.c".ApplyFormat(Name, Program.ProcessingResultLocaiton)
+                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{0} pan.c".ApplyFormat(Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.exe"))
                                 },
                             new ProcessStartInfo()
                                 {
-                                    FileName = @"{1}\{0}.wsat.exe".ApplyFormat(Name, Program.ProcessingResultLocaiton),
+                                    FileName = Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.exe"),
                                     Arguments = ""
                                 }
                         };
