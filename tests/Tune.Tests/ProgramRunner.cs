@@ -24,14 +24,15 @@ namespace LANDALIA.TalteRo.Tests
         public string Error { get; private set; }
 
         /// <summary>
-        /// Copies files of the test data into a folder below the runner's folder.
+        /// Copies files of the test data, named by their path in data/, into a folder below the
+        /// runner's folder.
         /// </summary>
         public ProgramRunner CopyData(string folder, params string[] names)
         {
             Directory.CreateDirectory( Path.Combine( Folder, folder ) );
             foreach (var name in names)
             {
-                File.Copy( DataPath( name ), Path.Combine( Folder, folder, name ) );
+                File.Copy( DataPath( name ), Path.Combine( Folder, folder, Path.GetFileName( name ) ) );
             }
             return this;
         }

@@ -10,7 +10,7 @@ namespace LANDALIA.TalteRo.Tune.Tests
         public void FaultyFilesAndOrphansAreSetAsideWhileTheOthersAreTranslated()
         {
             var run = new ProgramRunner()
-                .CopyData( "in", "KeyboardContract.sg", "TwiceContract.sg", "OrphanContract.sg" )
+                .CopyData( "in", "contracts/KeyboardContract.sg", "faulty/TwiceContract.sg", "faulty/OrphanContract.sg" )
                 .Tune( "/t:RAMOB", "/i:in", "/o:out" );
 
             Assert.Equal( 0, run.ExitCode );
@@ -30,7 +30,7 @@ namespace LANDALIA.TalteRo.Tune.Tests
         public void DecliningToDeleteEarlierOutputLeavesItAsItWas()
         {
             var run = new ProgramRunner()
-                .CopyData( "in", "KeyboardContract.sg" )
+                .CopyData( "in", "contracts/KeyboardContract.sg" )
                 .Tune( "/t:RAMOB", "/i:in", "/o:out" );
             File.WriteAllText( Path.Combine( run.Folder, "out/RAMOB/KeyboardContract.ramob" ), "kept" );
 
