@@ -214,9 +214,7 @@ namespace LANDALIA.TalteRo.SpinResultExtraction {
                 if (writeHeader) {
                     writer.WriteLine(results.GetHeader());
                 }
-                // Write, not WriteLine, so the row gets no line terminator and the next appended
-                // row continues the same line.
-                writer.Write(results.ToString());
+                writer.WriteLine(results.ToString());
             }
         }
     }
