@@ -37,7 +37,7 @@ namespace LANDALIA.TalteRo.Tests
             return this;
         }
 
-        public static string DataPath(string name)
+        private static string DataPath(string name)
         {
             return Path.Combine( AppContext.BaseDirectory, "data", name );
         }
