@@ -51,7 +51,7 @@ namespace LANDALIA.TalteRo.SpinResultExtraction {
         // pan: rate    557134.96 states/second
         private const string RatePattern = @"pan: rate\s+(?<rate>\d+(\.\d+)?) states/second";
         // pan:out of memory
-        private const string OutOfMemoryPattern = @"pan:\s+out of memory";
+        private const string OutOfMemoryPattern = @"pan:\s*out of memory";
 
         private static readonly Regex SpinResultsBeginRegex =
                 new Regex(SpinResultsBeginPattern, DefaultRegexOptions);

@@ -76,6 +76,9 @@ namespace LANDALIA.TalteRo.SpinResultExtraction.Tests
 
             Assert.Equal( "5310.13", extractor.ExtractResults( new[] { "5310.13		memory usage (Mbyte)" } ).Results[ "TotalMemUsage" ] );
             Assert.Equal( "255.59", extractor.ExtractResults( new[] { "+- 255.59	total actual memory usage" } ).Results[ "TotalMemUsage" ] );
+
+            // The out-of-memory line is matched with or without a space after the colon.
+            Assert.Equal( "True", extractor.ExtractResults( new[] { "pan:out of memory" } ).Results[ "OutOfMemory" ] );
         }
     }
 }
