@@ -366,9 +366,10 @@ namespace LANDALIA.TalteRo.Tune
                     var outMessages = from m in seq.Parts
                                       where m is Message
                                       select (Message)m;
-                    foreach(var m in outMessages)
+                    // An out message the child already has, declared, inherited or met earlier in
+                    // the sequence, is kept as it is.
+                    foreach(var m in outMessages.Where(m => !childContract.OutMessages.ContainsKey(m.Name)))
                     {
-                        // Add throws if the child already has an out message of the same name.
                         childContract.OutMessages.Add(m.Name, new Message(m.Name, m.Direction.ToString()));
                     }
                     var newMessageSequence = new MessageSequence(seq.Sequence, t);
@@ -445,7 +446,9 @@ namespace LANDALIA.TalteRo.Tune
             if (!blockComment)
             {
                 int lineComment = line.IndexOf(@"//");
-                if (lineComment >= 0)
+                // A "//" after a "/*" on the same line is part of that block comment.
+                int blockStart = line.IndexOf(@"/*");
+                if (lineComment >= 0 && (blockStart < 0 || lineComment < blockStart))
                 {
                     continueProcessing = true;
                     line = line.Substring(0, lineComment);
