@@ -237,8 +237,8 @@ namespace LANDALIA.TalteRo.Tune
 
         private void PreProcess()
         {
-            // split the pieces of the sequence by "->"
-            string[] seqParts = Sequence.Split(new string[] { "->" }, StringSplitOptions.RemoveEmptyEntries);
+            // split the pieces of the sequence by the "->" outside parentheses, so a choice's branches keep theirs
+            string[] seqParts = Regex.Split(Sequence, @"->(?![^(]*\))").Where(p => p.Length > 0).ToArray();
             for (int i = 0; i < seqParts.Length; i++)
             {
                 // remove any leading or trailing whitespace, and save the result
@@ -381,9 +381,11 @@ namespace LANDALIA.TalteRo.Tune
                         // otherwise, if next part is not a state ...
                         else
                         {
-                            // ... create an implicit state node and add it ...
-                            var implicitState = new State("{0}__{1}".ApplyFormat(StartState.Name, StartState.ImplicitStates.Count + 1), StateKind.One.ToString(), false, false, StartState, Contract);
-                            StartState.ImplicitStates.Add(implicitState);
+                            // ... create an implicit state node and add it to the explicit state
+                            // it belongs to, where the writers list it, also inside a choice branch ...
+                            State owner = StartState.IsExplicit ? StartState : StartState.FindExplicitParent();
+                            var implicitState = new State("{0}__{1}".ApplyFormat(owner.Name, owner.ImplicitStates.Count + 1), StateKind.One.ToString(), false, false, StartState, Contract);
+                            owner.ImplicitStates.Add(implicitState);
 
                             // ... and insert it into the stack at the next position ...
                             Parts.Insert(i + 1, implicitState);
