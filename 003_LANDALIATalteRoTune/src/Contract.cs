@@ -306,10 +306,9 @@ namespace LANDALIA.TalteRo.Tune
                     var msgs = from m in messageSequence.Parts
                                where (m as Message) != null
                                select m;
-                    foreach (Message m in msgs)
+                    // An outbound message already declared here, or met earlier, is kept as it is.
+                    foreach (Message m in msgs.Where(m => !OutMessages.ContainsKey(((Message)m).Name)))
                     {
-                        // SortedList.Add throws on a duplicate key, so an override fails if one of
-                        // these outbound messages is already declared here.
                         OutMessages.Add(m.Name, new Message(m.Name, m.Direction.ToString()));
                     }
 

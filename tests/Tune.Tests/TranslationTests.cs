@@ -48,5 +48,23 @@ namespace LANDALIA.TalteRo.Tune.Tests
             Assert.Contains( "Total Contracts : 2", run.Output );
             Assert.Contains( "Total States    : 8", run.Output );
         }
+
+        [Fact]
+        public void OverridesChoicesWithSeveralStepsAndCommentsWithSlashesAreTranslatedAndChecked()
+        {
+            var run = new ProgramRunner()
+                .CopyData( "in", "contracts/KeyboardContract.sg", "parsing/ResettableKeyboardContract.sg", "parsing/ChoiceContract.sg" )
+                .Tune( "/t:Spin", "/i:in", "/o:out" );
+
+            Assert.Equal( 0, run.ExitCode );
+            Assert.False( run.Exists( "out/Spin/Errors/KeyboardContract.sg" ) );
+            // The overriding Start keeps its own Reset and gets the base's Success.
+            string resettable = run.Read( "out/Spin/ResettableKeyboardContract-contract.pml" );
+            Assert.Contains( ":: LastImpMsg == IMSG_Reset ->", resettable );
+            Assert.Contains( ":: LastExpMsg == OMSG_Success ->", resettable );
+            // The branch Key! -> Ack? gets an implicit state of its own, which the model declares.
+            Assert.Contains( "STATE_Waiting__2", run.Read( "out/Spin/ChoiceContract-contract.pml" ) );
+            Assert.Contains( "errors: 0", run.Read( "out/Spin/SpinOutput/ChoiceContract.out" ) );
+        }
     }
 }
