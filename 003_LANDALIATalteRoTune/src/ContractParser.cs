@@ -211,8 +211,6 @@ namespace LANDALIA.TalteRo.Tune
 
                 System.Diagnostics.Debug.Assert(braceCount == 0);
 
-                Program.Console.Outdent();
-
                 // Sequences are processed before inheritance, so copied states refer to the
                 // contract's own states and messages.
                 contract.ProcessMessageSequences();

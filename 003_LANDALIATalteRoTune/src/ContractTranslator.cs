@@ -106,7 +106,7 @@ namespace LANDALIA.TalteRo.Tune
                             // The error report has the same base name as the contract with the
                             // extension .errors.
                             FileInfo errorFile = new FileInfo(Path.Combine(errorsDir.FullName, Path.GetFileNameWithoutExtension(file.Name) + ".errors"));
-                            using( StreamWriter writer = new StreamWriter(errorFile.OpenWrite()) )
+                            using( StreamWriter writer = new StreamWriter(errorFile.Open(FileMode.Create, FileAccess.Write)) )
                             {
                                 writer.WriteLine(exception.ToString());
                             }

@@ -85,6 +85,12 @@ namespace LANDALIA.TalteRo.Tune
                             break;
                         }
                     }
+                    // A message received in any branch of a choice counts too.
+                    else if (m is SequenceChoice && ((SequenceChoice) m).Choices.Any(c => !c.IsAllOutbound))
+                    {
+                        all = false;
+                        break;
+                    }
                 }
                 return all;
             }

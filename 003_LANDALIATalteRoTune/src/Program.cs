@@ -465,7 +465,7 @@ namespace LANDALIA.TalteRo.Tune
 
                 foreach (ProcessStartInfo startInfo in commands)
                 {
-                    Process process = new Process();
+                    using Process process = new Process();
 
                     startInfo.UseShellExecute = false;
                     startInfo.WorkingDirectory = OutputLocation.FullName;
