@@ -309,21 +309,31 @@ namespace LANDALIA.TalteRo
                 System.Console.ForegroundColor = foregroundColor;
                 System.Console.BackgroundColor = backgroundColor;
 
-                // Any level above zero adds one prefix of IndentSize spaces. For example, level 3
-                // with size 2 still gives a two-space prefix.
+                // Each level adds IndentSize spaces. For example, level 3 with size 2 gives a
+                // six-space prefix.
                 if (this.IndentLevel > 0)
                 {
-                    message = new string(' ', this.IndentSize) + message;
+                    message = new string(' ', this.IndentSize * this.IndentLevel) + message;
                 }
 
-                // The message is always treated as a format string, so literal braces in it must
-                // be doubled.
-                System.Console.Write(message, args);
-
-                // Restoring the colours here is not in a finally block. If formatting throws, the
-                // console keeps the write colours.
-                System.Console.ForegroundColor = currForegroundColor;
-                System.Console.BackgroundColor = currBackgroundColor;
+                // With no arguments the message is written as plain text, so braces need no
+                // escaping. The finally block restores the colours even when formatting throws.
+                try
+                {
+                    if (args == null || args.Length == 0)
+                    {
+                        System.Console.Write(message);
+                    }
+                    else
+                    {
+                        System.Console.Write(message, args);
+                    }
+                }
+                finally
+                {
+                    System.Console.ForegroundColor = currForegroundColor;
+                    System.Console.BackgroundColor = currBackgroundColor;
+                }
             }
         }
 
@@ -417,22 +427,27 @@ namespace LANDALIA.TalteRo
 
                 if (this.IndentLevel > 0)
                 {
-                    message = new string(' ', this.IndentSize) + message;
+                    message = new string(' ', this.IndentSize * this.IndentLevel) + message;
                 }
 
                 // With no arguments the message is written as plain text. Braces then need no
-                // escaping.
-                if (args == null || args.Length == 0)
+                // escaping. The finally block restores the colours even when formatting throws.
+                try
                 {
-                    System.Console.WriteLine(message);
+                    if (args == null || args.Length == 0)
+                    {
+                        System.Console.WriteLine(message);
+                    }
+                    else
+                    {
+                        System.Console.WriteLine(message, args);
+                    }
                 }
-                else
+                finally
                 {
-                    System.Console.WriteLine(message, args);
+                    System.Console.ForegroundColor = currForegroundColor;
+                    System.Console.BackgroundColor = currBackgroundColor;
                 }
-
-                System.Console.ForegroundColor = currForegroundColor;
-                System.Console.BackgroundColor = currBackgroundColor;
             }
         }
         #endregion // Write Methods
@@ -498,6 +513,11 @@ namespace LANDALIA.TalteRo
             ConsoleColor backgroundColor,
             params object[] args)
         {
+            // When disabled, nothing is written and the console colours stay untouched.
+            if (!this.enabled)
+            {
+                return;
+            }
 
             // Store the current colors
             ConsoleColor currForegroundColor;
@@ -515,7 +535,7 @@ namespace LANDALIA.TalteRo
 
                 if (this.IndentLevel > 0)
                 {
-                    message = new string(' ', this.IndentSize) + message;
+                    message = new string(' ', this.IndentSize * this.IndentLevel) + message;
                 }
 
                 // The finally block restores the original colours even when writing to the error

@@ -70,6 +70,12 @@ namespace LANDALIA.TalteRo
         {
             // Object.Equals treats two nulls as equal, so a null value matches a null entry. A
             // null values collection throws on enumeration.
+            // A lone string is one value to compare against, not a sequence of characters.
+            if (values is string)
+            {
+                return Object.Equals(value, values);
+            }
+
             foreach (object o in values)
             {
                 if (Object.Equals(value, o))
@@ -97,12 +103,13 @@ namespace LANDALIA.TalteRo
             }
             else
             {
-                // Only public instance properties are read. Indexed properties are included too,
-                // and calling GetValue with no index arguments on one of them throws.
-                PropertyInfo[] properties = item.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty);
-                // Values are tracked by hash code only. Any later property whose value has an
-                // equal hash code is printed as "<Already dumpped>".
-                HashSet<int> alreadyDumppedItems = new HashSet<int>();
+                // Only public instance properties are read. Indexed properties are left out, as
+                // they have no value without index arguments.
+                PropertyInfo[] properties = item.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty)
+                    .Where(p => p.GetIndexParameters().Length == 0).ToArray();
+                // Values are tracked by reference. A later property that returns the very same
+                // object is printed as "<Already dumpped>".
+                HashSet<object> alreadyDumppedItems = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
                 foreach (PropertyInfo pi in properties)
                 {
@@ -110,7 +117,7 @@ namespace LANDALIA.TalteRo
 
                     sb.Append(pi.Name + " = ");
 
-                    if (propObj != null && alreadyDumppedItems.Contains(propObj.GetHashCode()))
+                    if (propObj != null && alreadyDumppedItems.Contains(propObj))
                     {
                         sb.AppendLine("<Already dumpped>");
                     }
@@ -151,7 +158,7 @@ namespace LANDALIA.TalteRo
 
                         if (propObj != null)
                         {
-                            alreadyDumppedItems.Add(propObj.GetHashCode());
+                            alreadyDumppedItems.Add(propObj);
                         }
                     }
                 }

@@ -134,6 +134,14 @@ namespace LANDALIA.TalteRo
             string partial = value.Substring(0, maxLength);
             leftover = value.Substring(maxLength, value.Length - maxLength);
 
+            // A cut just before a space already ends on a whole word; that space is dropped. With
+            // "hello world" and max 5, the result is "hello" and the leftover is "world".
+            if (value[maxLength] == ' ')
+            {
+                leftover = leftover.Substring(1);
+                return partial;
+            }
+
             // Walks back from the cut to the last space and moves the partial word into leftover.
             // With "hello world" and max 8, the result is "hello " and the leftover is "world".
             for (int j = partial.Length - 1; j > 0; j--)

@@ -11,6 +11,9 @@ namespace LANDALIA.TalteRo.Tests
             // The cut moves back to the last space; a string that fits comes back whole.
             Assert.Equal( "hello ", "hello world".SplitAtLength( 8, out leftover ) );
             Assert.Equal( "world", leftover );
+            // A cut just before a space keeps the whole word and drops that space.
+            Assert.Equal( "hello", "hello world".SplitAtLength( 5, out leftover ) );
+            Assert.Equal( "world", leftover );
             Assert.Equal( "short", "short".SplitAtLength( 10, out leftover ) );
             Assert.Equal( string.Empty, leftover );
             Assert.Equal( "a", "abcdef".SplitAtLength( 3, out leftover ) );
