@@ -68,14 +68,14 @@ namespace LANDALIA.TalteRo
         /// <returns>True if one of the values matches</returns>
         public static bool EqualsAny(this object value, IEnumerable values)
         {
-            // Object.Equals treats two nulls as equal, so a null value matches a null entry. A
-            // null values collection throws on enumeration.
             // A lone string is one value to compare against, not a sequence of characters.
             if (values is string)
             {
                 return Object.Equals(value, values);
             }
 
+            // Object.Equals treats two nulls as equal, so a null value matches a null entry. A
+            // null values collection throws on enumeration.
             foreach (object o in values)
             {
                 if (Object.Equals(value, o))
