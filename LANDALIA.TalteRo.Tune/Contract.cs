@@ -14,10 +14,10 @@ namespace LANDALIA.TalteRo.Tune
 
         public static int StatesWithStartingMessagesInTwoDirections;
 
-        public Contract(string name, string baseClass, int startingLineNumber, FileInfo file)
+        public Contract(string name, string baseContractName, int startingLineNumber, FileInfo file)
         {
             Precondition.NotNullOrEmpty(name, "name");
-            Precondition.NotNull(baseClass, "baseClass");
+            Precondition.NotNull(baseContractName, "baseContractName");
             Precondition.NotNull(file, "file");
 
             int d = 0;
@@ -33,7 +33,7 @@ namespace LANDALIA.TalteRo.Tune
             Name = name;
             ContractNames.Add(Name);
 
-            BaseContactName = baseClass;
+            BaseContractName = baseContractName;
             StartingLineNumber = startingLineNumber;
             ContractFile = file;
 
@@ -57,7 +57,7 @@ namespace LANDALIA.TalteRo.Tune
 
         public string Name { get; private set; }
 
-        public string BaseContactName { get; private set; }
+        public string BaseContractName { get; private set; }
 
         public int StartingLineNumber { get; private set; }
 
@@ -194,21 +194,21 @@ namespace LANDALIA.TalteRo.Tune
                             new ProcessStartInfo()
                                 {
                                     FileName = "java", 
-                                    Arguments = @"wsat -a -o {1} -FSA {0}.spec".ApplyFormat(Name, Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.pml"))
+                                    Arguments = @"wsat -a -o {1} -FSA {0}.spec".ApplyFormat(Name, Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.pml"))
                                 },
                             new ProcessStartInfo()
                                 {
                                     FileName = "spin",
-                                    Arguments = "-a {0}".ApplyFormat(Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.pml"))
+                                    Arguments = "-a {0}".ApplyFormat(Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.pml"))
                                 }       ,
                             new ProcessStartInfo()
                                 {
                                     FileName = "cl",
-                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{0} pan.c".ApplyFormat(Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.exe"))
+                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{0} pan.c".ApplyFormat(Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.exe"))
                                 },
                             new ProcessStartInfo()
                                 {
-                                    FileName = Path.Combine(Program.ProcessingResultLocaiton.FullName, Name + ".wsat.exe"),
+                                    FileName = Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.exe"),
                                     Arguments = ""
                                 }
                         };

@@ -216,14 +216,14 @@ namespace LANDALIA.TalteRo.Tune
                 contract.ProcessMessageSequences();
 
                 // An empty base name means the contract has no base and is complete right away.
-                if (contract.BaseContactName == string.Empty)
+                if (contract.BaseContractName == string.Empty)
                 {
                     contract.IsComplete = true;
                 }
                 else
                 {
                     Contract baseContract;
-                    if (CompletedContracts.TryGetValue(contract.BaseContactName, out baseContract))
+                    if (CompletedContracts.TryGetValue(contract.BaseContractName, out baseContract))
                     {
                         ProcessContractInheritance(baseContract, contract);
                         contract.IsComplete = true;
@@ -231,10 +231,10 @@ namespace LANDALIA.TalteRo.Tune
                     else
                     {
                         List<Contract> derivedContracts;
-                        if (!ContractFinalizationQueue.TryGetValue(contract.BaseContactName, out derivedContracts))
+                        if (!ContractFinalizationQueue.TryGetValue(contract.BaseContractName, out derivedContracts))
                         {
                             derivedContracts = new List<Contract>();
-                            ContractFinalizationQueue.Add(contract.BaseContactName, derivedContracts);
+                            ContractFinalizationQueue.Add(contract.BaseContractName, derivedContracts);
                         }
                         derivedContracts.Add(contract);
                     }

@@ -15,10 +15,10 @@ namespace LANDALIA.TalteRo.Tune
         private string location;
         private DirectoryInfo outputDir;
 
-        public ContractTranslator(TranslationTarget translationTarget, string fileName, string outputDir)
+        public ContractTranslator(TranslationTarget translationTarget, string location, string outputDir)
         {
             this.TranslationTarget = translationTarget;
-            this.location = fileName;
+            this.location = location;
             this.outputDir = new DirectoryInfo(outputDir);
             // The output directory is created up front, so the writers and the Errors folder can
             // assume it exists.
@@ -146,7 +146,7 @@ namespace LANDALIA.TalteRo.Tune
                 }
             }
 
-            PeformAutonomouCheck();
+            PerformAutonomousCheck();
             WriteTranslations();
         }
         
@@ -155,7 +155,7 @@ namespace LANDALIA.TalteRo.Tune
         /// A contract is marked as not autonomous when any one state has message sequences that
         /// start in both directions. A shared counter is bumped once for each such state.
         /// </summary>
-        private void PeformAutonomouCheck()
+        private void PerformAutonomousCheck()
         {
             for (int i = 0; i < Contracts.Count; i++)
             {

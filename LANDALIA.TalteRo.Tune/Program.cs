@@ -27,7 +27,7 @@ namespace LANDALIA.TalteRo.Tune
         public static DirectoryInfo OutputLocation;
 
 
-        public static DirectoryInfo ProcessingResultLocaiton;
+        public static DirectoryInfo ProcessingResultLocation;
 
         public static string InputLocation;
 
@@ -353,7 +353,7 @@ namespace LANDALIA.TalteRo.Tune
             // For example, output "C:\out" with target Spin gives C:\out\Spin, with results in
             // C:\out\Spin\SpinOutput.
             OutputLocation = new DirectoryInfo(Path.Combine(CommandLineOptions.OutputLocation, TranslationTarget.ToString()));
-            ProcessingResultLocaiton = new DirectoryInfo(Path.Combine(OutputLocation.FullName, TranslationTarget.ToString() + "Output"));
+            ProcessingResultLocation = new DirectoryInfo(Path.Combine(OutputLocation.FullName, TranslationTarget.ToString() + "Output"));
 
 
             if (OutputLocation.Exists)
@@ -417,7 +417,7 @@ namespace LANDALIA.TalteRo.Tune
 
             // Create runs after the delete, so each run starts from an empty output folder.
             OutputLocation.Create();
-            ProcessingResultLocaiton.Create();
+            ProcessingResultLocation.Create();
 
 
             // Translates Singularity Contracts into Promela models
@@ -455,7 +455,7 @@ namespace LANDALIA.TalteRo.Tune
                     contract.StateCount + " states, " +
                     contract.Transitions.Count + " transitions, " +
                     "autonomous=" + contract.Autonomous + ", " +
-                    "hasBaseContract=" + !string.IsNullOrEmpty(contract.BaseContactName) + ", " +
+                    "hasBaseContract=" + !string.IsNullOrEmpty(contract.BaseContractName) + ", " +
                     "processingTime=" + contract.ProcessingTimer.ElapsedMilliseconds + ")");
 
                 List<ProcessStartInfo> commands = contract.GetDirectProcessingCommands(TranslationTarget);
@@ -533,11 +533,11 @@ namespace LANDALIA.TalteRo.Tune
 
                 // The .out file is always written, and the .err file only when some command
                 // produced stderr or failed.
-                WriteFile(ProcessingResultLocaiton.CombinePath(contract.Name + ".out"), stdout.ToString());
+                WriteFile(ProcessingResultLocation.CombinePath(contract.Name + ".out"), stdout.ToString());
 
                 if (stderr.Length > 0)
                 {
-                    WriteFile(ProcessingResultLocaiton.CombinePath(contract.Name + ".err"), stderr.ToString());
+                    WriteFile(ProcessingResultLocation.CombinePath(contract.Name + ".err"), stderr.ToString());
                 }
             }
         }

@@ -109,7 +109,7 @@ namespace LANDALIA.TalteRo
                     .Where(p => p.GetIndexParameters().Length == 0).ToArray();
                 // Values are tracked by reference. A later property that returns the very same
                 // object is printed as "<Already dumpped>".
-                HashSet<object> alreadyDumppedItems = new HashSet<object>(ReferenceEqualityComparer.Instance);
+                HashSet<object> alreadyDumpedItems = new HashSet<object>(ReferenceEqualityComparer.Instance);
 
                 foreach (PropertyInfo pi in properties)
                 {
@@ -117,7 +117,7 @@ namespace LANDALIA.TalteRo
 
                     sb.Append(pi.Name + " = ");
 
-                    if (propObj != null && alreadyDumppedItems.Contains(propObj))
+                    if (propObj != null && alreadyDumpedItems.Contains(propObj))
                     {
                         sb.AppendLine("<Already dumpped>");
                     }
@@ -158,7 +158,7 @@ namespace LANDALIA.TalteRo
 
                         if (propObj != null)
                         {
-                            alreadyDumppedItems.Add(propObj);
+                            alreadyDumpedItems.Add(propObj);
                         }
                     }
                 }

@@ -41,7 +41,7 @@ namespace LANDALIA.TalteRo
         {
             // A new enumerator does not rewind the stream. It starts from the reader's current
             // position.
-            return new StreamLineEumerator(this);
+            return new StreamLineEnumerator(this);
         }
 
         #endregion
@@ -56,7 +56,7 @@ namespace LANDALIA.TalteRo
         /// </returns>
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return new StreamLineEumerator(this);
+            return new StreamLineEnumerator(this);
         }
 
         #endregion
@@ -64,7 +64,7 @@ namespace LANDALIA.TalteRo
         /// <summary>
         /// An enumerator for the <see cref="StreamLineEnumeration"/>.
         /// </summary>
-        private class StreamLineEumerator : IEnumerator<string>
+        private class StreamLineEnumerator : IEnumerator<string>
         {
             /// <summary>
             /// The stream reader which will contain the lines.
@@ -77,10 +77,10 @@ namespace LANDALIA.TalteRo
             private string currentLine;
 
             /// <summary>
-            /// Initializes a new instance of the <see cref="StreamLineEumerator"/> class.
+            /// Initializes a new instance of the <see cref="StreamLineEnumerator"/> class.
             /// </summary>
             /// <param name="enumeration">The enumeration to enumerate.</param>
-            public StreamLineEumerator(StreamLineEnumeration enumeration)
+            public StreamLineEnumerator(StreamLineEnumeration enumeration)
             {
                 // The enumerator shares the reader and never owns it.
                 this.reader = enumeration.reader;

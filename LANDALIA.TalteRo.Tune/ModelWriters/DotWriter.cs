@@ -23,9 +23,9 @@ namespace LANDALIA.TalteRo.Tune.ModelWriters
 			// Write out the header
 			output.AppendLine( "digraph G{" );
 			output.Append( "label=\"" + contract.Name );
-			if( !string.IsNullOrEmpty( contract.BaseContactName ) )
+			if( !string.IsNullOrEmpty( contract.BaseContractName ) )
 			{
-				output.Append( " : " + contract.BaseContactName );
+				output.Append( " : " + contract.BaseContractName );
 			}
 			output.AppendLine( "\";" );
 			output.AppendLine( "fontsize=20;" );
