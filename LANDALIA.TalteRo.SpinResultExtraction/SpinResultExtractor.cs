@@ -35,9 +35,9 @@ namespace LANDALIA.TalteRo.SpinResultExtraction {
         // hash conflicts:     245020 (resolved)
         private const string HashConflictsPattern = @"hash conflicts:\s+(?<hashConflictCount>\d+)";
         // 5071.73		equivalent memory usage for states (stored*(State-vector + overhead))
-        private const string EquivStateMemUsageUsagePattern = @"(?<equivStateMemUsage>\d+\.\d+)\s+equivalent memory usage for states";
+        private const string EquivStateMemUsagePattern = @"(?<equivStateMemUsage>\d+\.\d+)\s+equivalent memory usage for states";
         // 5071.73		actual memory usage for states
-        private const string ActualStateMemUsageUsagePattern = @"(?<actualStateMemUsage>\d+\.\d+)\s+actual memory usage for states";
+        private const string ActualStateMemUsagePattern = @"(?<actualStateMemUsage>\d+\.\d+)\s+actual memory usage for states";
         // 128.00		memory used for hash table (-w27)
         private const string HashTableMemoryUsagePattern = @"(?<hashMemUsage>\d+\.\d+)\s+memory used for hash table";
         // 107.95		memory used for DFS stack (-m5439000)
@@ -78,9 +78,9 @@ namespace LANDALIA.TalteRo.SpinResultExtraction {
                                       "atomicStepCount"),
                 new SpinResultMatcher(new Regex(HashConflictsPattern, DefaultRegexOptions),
                                       "hashConflictCount"),
-                new SpinResultMatcher(new Regex(EquivStateMemUsageUsagePattern, DefaultRegexOptions),
+                new SpinResultMatcher(new Regex(EquivStateMemUsagePattern, DefaultRegexOptions),
                                       "equivStateMemUsage"),
-                new SpinResultMatcher(new Regex(ActualStateMemUsageUsagePattern, DefaultRegexOptions),
+                new SpinResultMatcher(new Regex(ActualStateMemUsagePattern, DefaultRegexOptions),
                                       "actualStateMemUsage"),
                 new SpinResultMatcher(new Regex(HashTableMemoryUsagePattern, DefaultRegexOptions),
                                       "hashMemUsage"),
@@ -138,17 +138,17 @@ namespace LANDALIA.TalteRo.SpinResultExtraction {
         public SpinResults ExtractResults(IEnumerable<string> lines) {
             SpinResults results = new SpinResults();
 
-            string noext = System.IO.Path.GetFileNameWithoutExtension(ContractName);
+            string nameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(ContractName);
 
             // For "Buffer.queue.txt" the name without extension is "Buffer.queue", giving
             // ContractName "Buffer" and PromelaSource "queue"; with no dot PromelaSource is empty.
-            string[] punt = noext.Split('.');
+            string[] nameParts = nameWithoutExtension.Split('.');
 
-            string ContractToVerify = punt[0];
-            string SpecificationUnit = (punt.Length > 1 ? punt[1] : string.Empty);
+            string contractName = nameParts[0];
+            string promelaSource = (nameParts.Length > 1 ? nameParts[1] : string.Empty);
 
-            results.Results.Add("ContractName", ContractToVerify);
-            results.Results.Add("PromelaSource", SpecificationUnit);
+            results.Results.Add("ContractName", contractName);
+            results.Results.Add("PromelaSource", promelaSource);
             results.Results.Add("Time", CreationTime.ToShortDateString() + " " + CreationTime.ToLongTimeString());
 
             // Initialize the collection using the field names from the matcher's regex.
