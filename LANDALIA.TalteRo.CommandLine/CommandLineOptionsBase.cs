@@ -95,25 +95,25 @@ namespace LANDALIA.TalteRo.CommandLine
 
                 foreach (object o in Assembly.GetEntryAssembly().GetCustomAttributes( false ))
                 {
-                    AssemblyDescriptionAttribute adesc;
-                    AssemblyCopyrightAttribute acop;
-                    AssemblyTitleAttribute aprd;
-                    AssemblyFileVersionAttribute aver;
-                    if ((adesc = o as AssemblyDescriptionAttribute) != null)
+                    AssemblyDescriptionAttribute descriptionAttribute;
+                    AssemblyCopyrightAttribute copyrightAttribute;
+                    AssemblyTitleAttribute titleAttribute;
+                    AssemblyFileVersionAttribute fileVersionAttribute;
+                    if ((descriptionAttribute = o as AssemblyDescriptionAttribute) != null)
                     {
-                        description = adesc.Description;
+                        description = descriptionAttribute.Description;
                     }
-                    else if ((acop = o as AssemblyCopyrightAttribute) != null)
+                    else if ((copyrightAttribute = o as AssemblyCopyrightAttribute) != null)
                     {
-                        copyright = acop.Copyright.Replace( "©", "(c)" );
+                        copyright = copyrightAttribute.Copyright.Replace( "©", "(c)" );
                     }
-                    else if ((aprd = o as AssemblyTitleAttribute) != null)
+                    else if ((titleAttribute = o as AssemblyTitleAttribute) != null)
                     {
-                        product = aprd.Title;
+                        product = titleAttribute.Title;
                     }
-                    else if ((aver = o as AssemblyFileVersionAttribute) != null)
+                    else if ((fileVersionAttribute = o as AssemblyFileVersionAttribute) != null)
                     {
-                        version = aver.Version;
+                        version = fileVersionAttribute.Version;
                     }
                 }
 
@@ -158,7 +158,7 @@ namespace LANDALIA.TalteRo.CommandLine
         [SuppressMessage( "Microsoft.Design", "CA1024:UsePropertiesWhereAppropriate" )]
         public virtual void WriteHelpToConsole()
         {
-            string remainingArguments = null;
+            string remainingHelpText = null;
             ConsoleManager console = new ConsoleManager();
 
             if (HasErrors)
@@ -188,19 +188,19 @@ namespace LANDALIA.TalteRo.CommandLine
             var maxHelpTagLength = 0;
 
             // Uses the unexpanded map so each option is listed once, not once per alias.
-            foreach (var attribute in optionMap.Values)
+            foreach (var option in optionMap.Values)
             {
-                maxHelpTagLength = Math.Max( maxHelpTagLength, attribute.HelpTag.Length );
+                maxHelpTagLength = Math.Max( maxHelpTagLength, option.HelpTag.Length );
 
                 SortedList<string, CommandLineOption> options;
-                if (!categories.TryGetValue( attribute.CategoryName, out options ))
+                if (!categories.TryGetValue( option.CategoryName, out options ))
                 {
                     options = new SortedList<string, CommandLineOption>();
-                    categories.Add( attribute.CategoryName, options );
+                    categories.Add( option.CategoryName, options );
                 }
                 // Options are sorted by property name inside each category; categories appear in
                 // the order they were first met.
-                options.Add( attribute.Property.Name, attribute );
+                options.Add( option.Property.Name, option );
             }
             // Two extra characters leave room for the "/" prefix and a space when tags are
             // right-aligned by PadLeft.
@@ -226,17 +226,17 @@ namespace LANDALIA.TalteRo.CommandLine
                     }
 
                     // Text is wrapped to the width left after the tag column and the " :: "
-                    // separator; the rest comes back through remainingArguments and is printed on
+                    // separator; the rest comes back through remainingHelpText and is printed on
                     // indented continuation lines.
                     helpText = helpText.SplitAtLength( Math.Min( helpText.Length, Console.WindowWidth - ( maxHelpTagLength + 5 ) ),
-                        out remainingArguments );
+                        out remainingHelpText );
                     Console.WriteLine( helpText );
 
-                    while (!string.IsNullOrEmpty( remainingArguments ))
+                    while (!string.IsNullOrEmpty( remainingHelpText ))
                     {
-                        helpText = remainingArguments.SplitAtLength( Math.Min( remainingArguments.Length,
+                        helpText = remainingHelpText.SplitAtLength( Math.Min( remainingHelpText.Length,
                             Console.WindowWidth - ( maxHelpTagLength + 5 ) ),
-                            out remainingArguments );
+                            out remainingHelpText );
                         console.Write( new string( ' ', maxHelpTagLength ) + " :: ", ConsoleColor.Green );
                         console.WriteLine( helpText );
                     }
