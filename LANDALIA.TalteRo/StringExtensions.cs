@@ -97,13 +97,13 @@ namespace LANDALIA.TalteRo
             int count = 0;
             // The next search starts one character after the last match, so overlapping matches
             // count. For example, "aa" in "aaa" counts 2.
-            for (int xx = value.IndexOf(substring, StringComparison.Ordinal);
-                 xx >= 0;
-                 xx = value.IndexOf(substring, xx + 1, StringComparison.Ordinal))
+            for (int index = value.IndexOf(substring, StringComparison.Ordinal);
+                 index >= 0;
+                 index = value.IndexOf(substring, index + 1, StringComparison.Ordinal))
             {
                 // Every index IndexOf returns already leaves room for the whole substring, so this
                 // check always passes.
-                if (xx <= value.Length - substring.Length)
+                if (index <= value.Length - substring.Length)
                 {
                     count++;
                 }
