@@ -112,14 +112,13 @@ namespace LANDALIA.TalteRo.Tune
                 .ForEach(f => File.Delete(f));
 
 
-            // !!!!!!!!!! Verify
             bool success = true;
 
             Process process;
             string stdout, stderr;
 
             // Run Spin against the generated Promela model
-            string spinArguments = "-a \"{0}\"".ApplyFormat(new object[] { modelFilePath });
+            string spinArguments = "-a \"{0}\"".ApplyFormat(modelFilePath);
             // spin -a writes pan.c and related pan* files into the current directory, which is why
             // stale pan* files are deleted first.
             success = RunCheck("spin.exe", spinArguments, out process, out stdout, out stderr);
@@ -143,7 +142,7 @@ namespace LANDALIA.TalteRo.Tune
 
             string cArguments = ("-DWIN64 -DHASH64 -DMEMLIM={1} -DNOFAIR -DXUSAFE /Fe{0} /nologo" +
                                 " pan.c")
-                                .ApplyFormat(new object[] { verifierFileName, memoryLimit });
+                                .ApplyFormat(verifierFileName, memoryLimit);
 
             // cl compiles pan.c in the current directory, so this step relies on spin having just
             // produced it there.
@@ -358,21 +357,21 @@ namespace LANDALIA.TalteRo.Tune
 
             if (OutputLocation.Exists)
             {
-                string ans = string.Empty;
+                string answer = string.Empty;
                 // Repeats the prompt until the answer is "y" or "n". A failed delete resets the
                 // answer so the user is asked again.
-                while (!ans.EqualsAny("y", "n"))
+                while (!answer.EqualsAny("y", "n"))
                 {
                     Console.Write(OutputLocation.FullName + " already exists. Ok to delete? ");
-                    ans = Console.ReadLine();
+                    answer = Console.ReadLine();
 
-                    if (ans == "n")
+                    if (answer == "n")
                     {
                         // Declining leaves the existing folder untouched and skips translation
                         // entirely.
                         return;
                     }
-                    else if (ans == "y")
+                    else if (answer == "y")
                     {
                         try
                         {
@@ -403,13 +402,13 @@ namespace LANDALIA.TalteRo.Tune
                             catch (IOException ex)
                             {
                                 Console.WriteLine(ex.Message);
-                                ans = string.Empty;
+                                answer = string.Empty;
                             }
                         }
                         catch (IOException ex)
                         {
                             Console.WriteLine(ex.Message);
-                            ans = string.Empty;
+                            answer = string.Empty;
                         }
                     }
                 }
