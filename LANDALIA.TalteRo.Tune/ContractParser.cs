@@ -174,10 +174,11 @@ namespace LANDALIA.TalteRo.Tune
                         for (int i = 0; i < msgs.Length; i++)
                         {
                             string msg = msgs[i].Trim();
-                            bool stop = true;
+                            bool hasSequence = true;
                             // Leading '#' lines are removed one at a time; if an entry holds
-                            // nothing but '#' lines, stop becomes false and the entry is skipped.
-                            while (stop && msg.StartsWith("#"))
+                            // nothing but '#' lines, hasSequence becomes false and the entry is
+                            // skipped.
+                            while (hasSequence && msg.StartsWith("#"))
                             {
                                 int newLine = msg.IndexOf('\n');
                                 if (newLine >= 0 && newLine < msg.Length - 1)
@@ -186,10 +187,10 @@ namespace LANDALIA.TalteRo.Tune
                                 }
                                 else
                                 {
-                                    stop = false;
+                                    hasSequence = false;
                                 }
                             }
-                            if (stop)
+                            if (hasSequence)
                             {
                                 var seq = new MessageSequence(msg, state);
                                 state.MessageSequences.Add(seq);
@@ -293,25 +294,21 @@ namespace LANDALIA.TalteRo.Tune
         private void ProcessContractInheritance(Contract baseContract, Contract childContract)
         {
             // add all inherited states
-            foreach (State t in from s in baseContract.States.Values
-                                where !childContract.States.ContainsKey(s.Name)
-                                select s)
+            foreach (State baseState in from s in baseContract.States.Values
+                                        where !childContract.States.ContainsKey(s.Name)
+                                        select s)
             {
                 // Copied states are never marked as overrides, whatever the base state was.
-                State newState = new State(t.Name, t.Kind.ToString(), t.IsExplicit, false, null, childContract);
-                childContract.States.Add(t.Name, newState);
+                State newState = new State(baseState.Name, baseState.Kind.ToString(), baseState.IsExplicit, false, null, childContract);
+                childContract.States.Add(baseState.Name, newState);
                 // Matters only for a child with no states of its own: its initial state is the
                 // first base state copied.
                 if (childContract.States.Count == 1)
                 {
                     childContract.InitialState = newState;
                 }
-                var msgs = from ms in t.MessageSequences
-                                       select ms;
-                foreach (MessageSequence ms in msgs)
+                foreach (MessageSequence seq in baseState.MessageSequences)
                 {
-                    MessageSequence seq = ms;
-
                     // Only messages the child lacks in either direction are copied, as new Message
                     // objects, so the child's transitions are not added to the base's messages.
                     IEnumerable<Message> newMessages = from m in seq.Messages
@@ -319,9 +316,8 @@ namespace LANDALIA.TalteRo.Tune
                                                              !childContract.InMessages.ContainsKey(m.Name)
                                                        select m;
                     
-                    foreach (var m in newMessages)
+                    foreach (Message message in newMessages)
                     {
-                        Message message = m;
                         SortedList<string, Message> messages;
                         if (message.Direction == MessageDirection.In)
                         {
@@ -347,20 +343,19 @@ namespace LANDALIA.TalteRo.Tune
             // sequences already processed are skipped.
             childContract.ProcessMessageSequences();
 
-            IEnumerable <State> crossedStates = from s in childContract.States.Values
+            IEnumerable <State> overridingStates = from s in childContract.States.Values
                                          where s.Overrides
                                          select s;
 
-            foreach (State t in crossedStates)
+            foreach (State overridingState in overridingStates)
             {
                 // Throws if the child overrides a state its base does not define.
-                State state = baseContract.States[t.Name];
-                var seqs = from ms in state.MessageSequences
+                State baseState = baseContract.States[overridingState.Name];
+                var seqs = from ms in baseState.MessageSequences
                                        where ms.IsAllOutbound
                                        select ms;
-                foreach (MessageSequence ms in seqs)
+                foreach (MessageSequence seq in seqs)
                 {
-                    MessageSequence seq = ms;
                     var outMessages = from m in seq.Parts
                                       where m is Message
                                       select (Message)m;
@@ -370,8 +365,8 @@ namespace LANDALIA.TalteRo.Tune
                     {
                         childContract.OutMessages.Add(m.Name, new Message(m.Name, m.Direction.ToString()));
                     }
-                    var newMessageSequence = new MessageSequence(seq.Sequence, t);
-                    t.MessageSequences.Add(newMessageSequence);
+                    var newMessageSequence = new MessageSequence(seq.Sequence, overridingState);
+                    overridingState.MessageSequences.Add(newMessageSequence);
                     newMessageSequence.Process();
                 }
             }
