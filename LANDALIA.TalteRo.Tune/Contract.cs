@@ -20,14 +20,14 @@ namespace LANDALIA.TalteRo.Tune
             Precondition.NotNull(baseContractName, "baseContractName");
             Precondition.NotNull(file, "file");
 
-            int d = 0;
+            int suffix = 0;
             string baseName = name;
             // Appends "__" and a counter until the name is unused, so a second "Foo" becomes
             // "Foo__0" and a third "Foo__1". Uniqueness holds only against names recorded in the
             // static ContractNames set.
             while (ContractNames.Contains(name))
             {
-                name = baseName + "__" + d++;
+                name = baseName + "__" + suffix++;
             }
 
             Name = name;
@@ -102,8 +102,7 @@ namespace LANDALIA.TalteRo.Tune
             {
                 finalStates = finalStates.Union(s.ImplicitStates.Where(t => t.IsContractEndState));
             }
-            var x = finalStates.ToList();
-            return x;
+            return finalStates.ToList();
         }
 
         public override string ToString()
@@ -237,9 +236,8 @@ namespace LANDALIA.TalteRo.Tune
             // Only base states whose names are not already declared here are copied. A derived
             // state with the same name replaces its base state entirely unless it is marked
             // Overrides.
-            foreach (State s in baseContract.States.Values.Where(s => !States.ContainsKey(s.Name)))
+            foreach (State state in baseContract.States.Values.Where(s => !States.ContainsKey(s.Name)))
             {
-                var state = s;
                 // The clone is owned by this contract, so its construction raises this contract's
                 // StateCount.
                 var clone = new State(state.Name, state.Kind.ToString(), state.IsExplicit, false, null, this);
@@ -251,12 +249,8 @@ namespace LANDALIA.TalteRo.Tune
                     InitialState = clone;
                 }
 
-                var messageSequences = from ms in state.MessageSequences
-                                       select ms;
-                foreach (var mSeq in messageSequences)
+                foreach (var messageSequence in state.MessageSequences)
                 {
-                    var messageSequence = mSeq;
-
                     // Skips messages already declared in either direction, so a name never appears
                     // in both InMessages and OutMessages through this path.
                     foreach (var message in messageSequence.Messages.Where(m => !OutMessages.ContainsKey(m.Name) && !InMessages.ContainsKey(m.Name)))
@@ -291,18 +285,16 @@ namespace LANDALIA.TalteRo.Tune
             var overrides = from s in States.Values
                             where s.Overrides
                             select s;
-            foreach (var ov in overrides)
+            foreach (var derivedState in overrides)
             {
-                var derivedState = ov;
                 // Throws if the base contract has no state with this name, so an override must
                 // name an existing base state.
                 var baseState = baseContract.States[derivedState.Name];
                 var messageSequences = from ms in baseState.MessageSequences
                                        where ms.IsAllOutbound
                                        select ms;
-                foreach (var mSeq in messageSequences)
+                foreach (var messageSequence in messageSequences)
                 {
-                    var messageSequence = mSeq;
                     var msgs = from m in messageSequence.Parts
                                where (m as Message) != null
                                select m;
