@@ -100,11 +100,10 @@ namespace LANDALIA.TalteRo.Tune
         {
             get
             {
-                IEnumerable<Message> outMessages = from m in Parts
-                                                          where (m is Message) &&
-                                                                ((Message)m).Direction == MessageDirection.Out
-                                                          select (Message)m;
-                return outMessages;
+                return from m in Parts
+                       where (m is Message) &&
+                             ((Message)m).Direction == MessageDirection.Out
+                       select (Message)m;
             }
         }
 
@@ -112,11 +111,10 @@ namespace LANDALIA.TalteRo.Tune
         {
             get
             {
-                IEnumerable<Message> inMessages = from m in Parts
-                                                          where (m is Message) &&
-                                                                ((Message)m).Direction == MessageDirection.In
-                                                          select (Message)m;
-                return inMessages;
+                return from m in Parts
+                       where (m is Message) &&
+                             ((Message)m).Direction == MessageDirection.In
+                       select (Message)m;
             }
         }
 
@@ -124,10 +122,9 @@ namespace LANDALIA.TalteRo.Tune
         {
             get
             {
-                IEnumerable<Message> messages = from m in Parts
-                                                where (m is Message)
-                                                select (Message)m;
-                return messages;
+                return from m in Parts
+                       where (m is Message)
+                       select (Message)m;
             }
         }
 
@@ -230,8 +227,7 @@ namespace LANDALIA.TalteRo.Tune
                 Debug.Assert(false);
             }
             sb.AppendLine("goto {0};".ApplyFormat(EndState.Label));
-            string val = sb.ToString();
-            return val;
+            return sb.ToString();
         }
 
         public override string ToString()

@@ -123,18 +123,16 @@ namespace LANDALIA.TalteRo.Tune
         /// </summary>
         internal IEnumerable<Transition> GetTransitionsIn()
         {
-            var q = from t in Contract.Transitions
-                      where t.ToState == this
-                      select t;
-            return q;
+            return from t in Contract.Transitions
+                   where t.ToState == this
+                   select t;
         }
 
         internal IEnumerable<Transition> GetTransitionsOut()
         {
-            var q = from t in Contract.Transitions
-                    where t.FromState == this
-                    select t;
-            return q;
+            return from t in Contract.Transitions
+                   where t.FromState == this
+                   select t;
         }
 
         internal void ProcessMessageSequences()
