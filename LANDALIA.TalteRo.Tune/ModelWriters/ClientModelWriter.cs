@@ -41,7 +41,7 @@ namespace LANDALIA.TalteRo.Tune.ModelWriters
 
             if (canBeServer)
             {
-                sb.AppendLine("m_serverIsRunning ->".ApplyFormat(contract.InitialState.PromelaName).Indent(indent));
+                sb.AppendLine("m_serverIsRunning ->".Indent(indent));
             }
 
             sb.AppendLine("goto {0};"

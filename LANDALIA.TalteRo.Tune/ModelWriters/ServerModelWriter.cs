@@ -40,7 +40,7 @@ namespace LANDALIA.TalteRo.Tune.ModelWriters
 
             if (canBeClient)
             {
-                sb.AppendLine("m_clientIsRunning ->".ApplyFormat(contract.InitialState.PromelaName).Indent(indent));
+                sb.AppendLine("m_clientIsRunning ->".Indent(indent));
             }
 
             sb.AppendLine("goto {0};"
