@@ -78,7 +78,7 @@ proctype Contract( Channel c )
 			var indent = new Action( () => il += 4 );
 			var outdent = new Action( () => il -= 4 );
 
-			String ms, mr;
+			String sendingEndpoint, receivingEndpoint;
 
 			State closedState, oppClosedState;
 			Message closedMessage;
@@ -87,8 +87,8 @@ proctype Contract( Channel c )
 
 			if( messageDirection == MessageDirection.Out )
 			{
-				ms = "Exp";
-				mr = "Imp";
+				sendingEndpoint = "Exp";
+				receivingEndpoint = "Imp";
 
 				closedState = State.ExpClosedState;
 				oppClosedState = State.ImpClosedState;
@@ -98,8 +98,8 @@ proctype Contract( Channel c )
 			}
 			else
 			{
-				ms = "Imp";
-				mr = "Exp";
+				sendingEndpoint = "Imp";
+				receivingEndpoint = "Exp";
 
 				closedState = State.ImpClosedState;
 				oppClosedState = State.ExpClosedState;
@@ -108,13 +108,13 @@ proctype Contract( Channel c )
 				messages = contract.InMessages;
 			}
 
-			var lastMsgName = "Last{0}Msg".ApplyFormat( ms );
+			var lastMsgName = "Last{0}Msg".ApplyFormat( sendingEndpoint );
 
 			output.AppendLine( "/******************************************".Indent( il ) );
 
 			indent();
 
-			output.AppendLine( "Poll for a message on the {0} endpoint".ApplyFormat( ms ).Indent( il ) );
+			output.AppendLine( "Poll for a message on the {0} endpoint".ApplyFormat( sendingEndpoint ).Indent( il ) );
 
 			outdent();
 
@@ -122,11 +122,11 @@ proctype Contract( Channel c )
 
 			// The <> form tests that a message is at the head of the Send channel without removing
 			// it, so this guard does not consume the message.
-			output.AppendLine( ":: c.{0}.Send?<{1}> -> ".ApplyFormat( ms, lastMsgName ).Indent( il ) ).AppendLine();
+			output.AppendLine( ":: c.{0}.Send?<{1}> -> ".ApplyFormat( sendingEndpoint, lastMsgName ).Indent( il ) ).AppendLine();
 
 			indent();
 			output.AppendLine( "/* Retrieve the message */".Indent( il ) );
-			output.AppendLine( "c.{0}.Send?{1} ->".ApplyFormat( ms, lastMsgName ).Indent( il ) );
+			output.AppendLine( "c.{0}.Send?{1} ->".ApplyFormat( sendingEndpoint, lastMsgName ).Indent( il ) );
 			output.AppendLine( "atomic".Indent( il ) ).AppendLine( "{".Indent( il ) );
 
 			indent();
@@ -226,12 +226,12 @@ proctype Contract( Channel c )
                 endpoint
             *******************************************/
             if
-            :: ContractState == ".ApplyFormat( mr )
+            :: ContractState == ".ApplyFormat( receivingEndpoint )
 			);
 			// Nothing is forwarded once the receiving endpoint has closed, so the send cannot
 			// block on a dead endpoint.
 			output.Append( oppClosedState.PromelaName ).AppendLine( " -> skip" );
-			output.AppendLine( ":: else -> c.{0}.Recv!{1}".ApplyFormat( mr, lastMsgName ).Indent( il ) );
+			output.AppendLine( ":: else -> c.{0}.Recv!{1}".ApplyFormat( receivingEndpoint, lastMsgName ).Indent( il ) );
 			output.AppendLine( "fi;".Indent( il ) );
 			outdent();
 			output.AppendLine( "}".Indent( il ) ); // atomic

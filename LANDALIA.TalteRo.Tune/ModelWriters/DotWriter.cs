@@ -46,26 +46,25 @@ namespace LANDALIA.TalteRo.Tune.ModelWriters
 
 			// Write out the transitions
 			var processedTransitions = new HashSet<Transition>();
-			var stateStack = new List<State>();
+			var stateQueue = new List<State>();
 
 			// Transitions from the initial state come first, sorted by target name, so the layout
 			// is stable from run to run.
 			foreach( var transition in contract.Transitions.Where( t => t.FromState == contract.InitialState ).OrderBy( t => t.ToState.Name ) )
 			{
-				var t = transition;
-				processedTransitions.Add( t );
-				WriteTransition( output, t );
+				processedTransitions.Add( transition );
+				WriteTransition( output, transition );
 
-				if( !stateStack.Contains( t.ToState ) )
+				if( !stateQueue.Contains( transition.ToState ) )
 				{
-					stateStack.Add( t.ToState );
+					stateQueue.Add( transition.ToState );
 				}
 			}
-			// Breadth-first walk from the states the initial state reaches; stateStack works as a
-			// FIFO queue, and the processed set stops shared transitions from being written twice.
-			while( stateStack.Count > 0 )
+			// Breadth-first walk from the states the initial state reaches, in FIFO order; the
+			// processed set stops shared transitions from being written twice.
+			while( stateQueue.Count > 0 )
 			{
-				var state = stateStack[0];
+				var state = stateQueue[0];
 				// Initial state transitions have already been written by the loop above, so a
 				// return to the initial state is skipped.
 				if( state != contract.InitialState )
@@ -75,13 +74,13 @@ namespace LANDALIA.TalteRo.Tune.ModelWriters
 						processedTransitions.Add( t );
 						WriteTransition( output, t );
 
-						if( !stateStack.Contains( t.ToState ) )
+						if( !stateQueue.Contains( t.ToState ) )
 						{
-							stateStack.Add( t.ToState );
+							stateQueue.Add( t.ToState );
 						}
 					}
 				}
-				stateStack.RemoveAt( 0 );
+				stateQueue.RemoveAt( 0 );
 			}
 
 			// Transitions unreachable from the initial state are still drawn, after all the
