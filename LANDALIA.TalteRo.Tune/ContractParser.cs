@@ -421,7 +421,7 @@ namespace LANDALIA.TalteRo.Tune
         private string ScrubLineForComments(string line)
         {
             bool continueProcessing = false;
-            string newLine = string.Empty;
+            string restOfLine = string.Empty;
             if (blockComment)
             {
                 int end = line.IndexOf(@"*/");
@@ -451,13 +451,13 @@ namespace LANDALIA.TalteRo.Tune
                 {
                     continueProcessing = true;
                     blockComment = true;
-                    newLine = line.Substring(start + 2);
+                    restOfLine = line.Substring(start + 2);
                     line = line.Substring(0, start);
                 }
             }
             if (continueProcessing)
             {
-                line = line + ScrubLineForComments(newLine);
+                line = line + ScrubLineForComments(restOfLine);
             }
             return line;
         }
