@@ -295,11 +295,8 @@ namespace LANDALIA.TalteRo.Tune
                                        select ms;
                 foreach (var messageSequence in messageSequences)
                 {
-                    var msgs = from m in messageSequence.Parts
-                               where (m as Message) != null
-                               select m;
                     // An outbound message already declared here, or met earlier, is kept as it is.
-                    foreach (Message m in msgs.Where(m => !OutMessages.ContainsKey(((Message)m).Name)))
+                    foreach (Message m in messageSequence.Messages.Where(m => !OutMessages.ContainsKey(m.Name)))
                     {
                         OutMessages.Add(m.Name, new Message(m.Name, m.Direction.ToString()));
                     }

@@ -356,12 +356,9 @@ namespace LANDALIA.TalteRo.Tune
                                        select ms;
                 foreach (MessageSequence seq in seqs)
                 {
-                    var outMessages = from m in seq.Parts
-                                      where m is Message
-                                      select (Message)m;
                     // An out message the child already has, declared, inherited or met earlier in
                     // the sequence, is kept as it is.
-                    foreach(var m in outMessages.Where(m => !childContract.OutMessages.ContainsKey(m.Name)))
+                    foreach(var m in seq.Messages.Where(m => !childContract.OutMessages.ContainsKey(m.Name)))
                     {
                         childContract.OutMessages.Add(m.Name, new Message(m.Name, m.Direction.ToString()));
                     }
