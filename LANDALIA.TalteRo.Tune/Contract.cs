@@ -188,26 +188,30 @@ namespace LANDALIA.TalteRo.Tune
                         };
 
                 case TranslationTarget.Wsat:
+                    // The model that wsat writes is the one spin reads, and the verifier that cl
+                    // builds is the one run last.
+                    string wsatModel = Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.pml");
+                    string wsatVerifier = Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.exe");
                     return new List<ProcessStartInfo>()
                         {
                             new ProcessStartInfo()
                                 {
                                     FileName = "java", 
-                                    Arguments = @"wsat -a -o {1} -FSA {0}.spec".ApplyFormat(Name, Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.pml"))
+                                    Arguments = @"wsat -a -o {1} -FSA {0}.spec".ApplyFormat(Name, wsatModel)
                                 },
                             new ProcessStartInfo()
                                 {
                                     FileName = "spin",
-                                    Arguments = "-a {0}".ApplyFormat(Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.pml"))
+                                    Arguments = "-a {0}".ApplyFormat(wsatModel)
                                 }       ,
                             new ProcessStartInfo()
                                 {
                                     FileName = "cl",
-                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{0} pan.c".ApplyFormat(Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.exe"))
+                                    Arguments = @"-DWIN64 -DHASH64 -DSAFETY /nologo -Fe{0} pan.c".ApplyFormat(wsatVerifier)
                                 },
                             new ProcessStartInfo()
                                 {
-                                    FileName = Path.Combine(Program.ProcessingResultLocation.FullName, Name + ".wsat.exe"),
+                                    FileName = wsatVerifier,
                                     Arguments = ""
                                 }
                         };
